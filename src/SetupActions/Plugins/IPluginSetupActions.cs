@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace SetupActions.Plugins
+{
+    public interface IPluginSetupActions
+    {
+        Task<int> UninstallAsync(string installedPluginsFolderPath);
+    }
+}

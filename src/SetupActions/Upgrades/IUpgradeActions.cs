@@ -1,0 +1,7 @@
+namespace SetupActions.Upgrades
+{
+    public interface IUpgradeActions
+    {
+        int Run(string[] arguments);
+    }
+}
