@@ -87,7 +87,7 @@ namespace SetupActions
             {
                 try
                 {
-                    return Registry.LocalMachine.OpenSubKey(SrcFilterKey, true);
+                    return Microsoft.Win32.Registry.LocalMachine.OpenSubKey(SrcFilterKey, true);
                 }
                 catch (System.Security.SecurityException e)
                 {

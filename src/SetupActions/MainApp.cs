@@ -8,7 +8,7 @@ using CA.Core.Environments;
 using CA.Core.Threading;
 using System;
 using System.Threading.Tasks;
-using static AcsConfig.ApplicationSettings;
+using AcsConfig.ApplicationSettings;
 
 namespace SetupActions
 {
