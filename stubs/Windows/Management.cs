@@ -25,7 +25,7 @@ namespace System.Management
             this.Value = value;
         }
 
-        public object Value { get; set; }
+        public object Value { get; }
     }
 
     public class ManagementBaseObject

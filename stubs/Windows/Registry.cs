@@ -1,6 +1,7 @@
 // Stand-in for the Windows registry (Microsoft.Win32): a key is a folder under <stand-in root>/registry/<hive>/,
 // a value is a file in it whose first line is its kind. Views share one tree.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Windows;
@@ -22,7 +23,6 @@ namespace Microsoft.Win32
 
     public enum RegistryValueKind
     {
-        Unknown,
         String,
         DWord
     }
@@ -93,7 +93,7 @@ namespace Microsoft.Win32
             }
 
             var lines = File.ReadAllText(file).Split('\n', 2);
-            return Enum.Parse<RegistryValueKind>(lines[0]) == RegistryValueKind.DWord ? int.Parse(lines[1]) : lines[1];
+            return Enum.Parse<RegistryValueKind>(lines[0]) == RegistryValueKind.DWord ? int.Parse(lines[1], CultureInfo.InvariantCulture) : lines[1];
         }
 
         public void SetValue(string name, object value)
@@ -108,7 +108,7 @@ namespace Microsoft.Win32
                 throw new IOException("The key has been deleted: " + this.path);
             }
 
-            File.WriteAllText(Path.Combine(this.Folder, name), valueKind + "\n" + Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
+            File.WriteAllText(Path.Combine(this.Folder, name), valueKind + "\n" + Convert.ToString(value, CultureInfo.InvariantCulture));
         }
 
         public void Dispose()
