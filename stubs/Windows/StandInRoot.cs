@@ -7,7 +7,7 @@ namespace Windows
     /// <summary>
     /// The folder of the stand-in's state: $WINDOWS_STANDIN_ROOT, else windows-standin in the temp folder.
     /// </summary>
-    public static class StandInRoot
+    internal static class StandInRoot
     {
         /// <summary>
         /// Gets the path of <paramref name="name"/> under the stand-in's folder, read afresh at each call.
