@@ -181,7 +181,7 @@ namespace SetupActions
 
                 bool chainIsValid = chain.Build(cert);
 
-                var res = chainIsValid && cert.Subject.Contains("Example Corp", StringComparison.Ordinal) ? 0 : ReportError("Failed to validate signed downloaded installer file.", new[] { filePath });
+                var res = chainIsValid && cert.GetNameInfo(X509NameType.SimpleName, false).Equals("Example Corp", StringComparison.Ordinal) ? 0 : ReportError("Failed to validate signed downloaded installer file.", new[] { filePath });
 
                 return res;
             }

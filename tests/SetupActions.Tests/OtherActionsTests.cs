@@ -46,8 +46,8 @@ namespace SetupActions.Tests
 
             try
             {
-                Assert.Equal(0, installation.Run("ValidateSignedAcsInstallerFile", SignedBy(root, "CN=Installer, O=Example Corp", installation.Root)));
-                Assert.Equal(1, installation.Run("ValidateSignedAcsInstallerFile", SignedBy(root, "CN=Installer, O=Other Corp", installation.Root)));
+                Assert.Equal(0, installation.Run("ValidateSignedAcsInstallerFile", SignedBy(root, "CN=Example Corp, O=Example Corp", installation.Root)));
+                Assert.Equal(1, installation.Run("ValidateSignedAcsInstallerFile", SignedBy(root, "CN=Example Corp Partner, O=Example Corp Partner", installation.Root)));
                 Assert.Equal(1, installation.Run("ValidateSignedAcsInstallerFile", Path.Combine(installation.Root, "missing.cer")));
             }
             finally
