@@ -1,7 +1,6 @@
 using Axis.Core.Logging;
 using CA.Core.ApplicationSettings;
 using CA.Core.Processes;
-using CA.Core.ServerProcess;
 using SetupActions.Install;
 using SetupActions.Plugins;
 using SetupActions.Uninstall;

@@ -1,7 +1,5 @@
 using System;
-using System.Data.Common;
 using System.IO;
-using AcsConfig;
 using Axis.Core.Logging;
 using static Axis.Core.Logging.Log;
 
