@@ -180,9 +180,7 @@ namespace SetupActions
 
                 bool chainIsValid = chain.Build(cert);
 
-                var res = chainIsValid && cert.GetNameInfo(X509NameType.SimpleName, false).Equals("Example Corp", StringComparison.Ordinal) ? 0 : ReportError("Failed to validate signed downloaded installer file.", new[] { filePath });
-
-                return res;
+                return chainIsValid && cert.GetNameInfo(X509NameType.SimpleName, false).Equals("Example Corp", StringComparison.Ordinal) ? 0 : ReportError("Failed to validate signed downloaded installer file.", new[] { filePath });
             }
             catch (System.Security.Cryptography.CryptographicException e)
             {

@@ -190,7 +190,7 @@ namespace SetupActions
 
                             sParam["startmode"] = ToServiceStartupModeString(startMode);
 
-                            return Convert.ToBoolean((uint)service.InvokeMethod("ChangeStartMode", sParam, null).Properties["ReturnValue"].Value == 0);
+                            return (uint)service.InvokeMethod("ChangeStartMode", sParam, null).Properties["ReturnValue"].Value == 0;
                         }
                     }
                 }
