@@ -46,13 +46,13 @@ namespace SetupActions
 
         private static IContainer SetupContainer()
         {
-            var b = new ContainerBuilder();
+            var builder = new ContainerBuilder();
 
-            b.ExcludedTypes(typeof(IStoppablePartialResult<>));
-            b.RegisterAllTypesInAssemblies("CA.Core", "AcsConfig");
-            b.RegisterAllTypesInAssemblies("SetupActions");
+            builder.ExcludedTypes(typeof(IStoppablePartialResult<>));
+            builder.RegisterAllTypesInAssemblies("CA.Core", "AcsConfig");
+            builder.RegisterAllTypesInAssemblies("SetupActions");
 
-            return b.Build();
+            return builder.Build();
         }
 
         private static void RegisterSettings()

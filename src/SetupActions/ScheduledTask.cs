@@ -22,13 +22,13 @@ namespace SetupActions
         {
             var workingDirectory = Path.GetDirectoryName(filePath);
 
-            var onUserLogintask = Properties.Resources.OnUserLogInTask
+            var onUserLogInTask = Properties.Resources.OnUserLogInTask
                 .Replace("$$COMMAND$$", filePath, StringComparison.Ordinal)
                 .Replace("$$ARGUMENTS$$", arguments, StringComparison.Ordinal)
                 .Replace("$$WORKINGDIR$$", workingDirectory, StringComparison.Ordinal);
 
             var xmlTaskFilePath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            File.WriteAllText(xmlTaskFilePath, onUserLogintask, Encoding.Unicode);
+            File.WriteAllText(xmlTaskFilePath, onUserLogInTask, Encoding.Unicode);
 
             var arg = string.Format(CultureInfo.InvariantCulture, "/CREATE /TN \"{0}\" /XML \"{1}\" /F", EscapeTaskName(taskName), xmlTaskFilePath);
             var returnValue = ProcessHelper.Exec("schtasks.exe", arg);
